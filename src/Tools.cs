@@ -1,0 +1,16 @@
+namespace NetPalp
+{
+    public enum Tools
+    {
+        Select,
+        Line,
+        Bus
+    }
+
+    public enum SymbolSelectState
+    {
+        Normal,
+        Selecting,
+        Selected
+    }
+}
