@@ -73,16 +73,23 @@ namespace NetPalp.Server
                     JObject command = JObject.Parse(body);
                     JArray reply = this.Handle((string)command["name"], (string)command["content"]);
                     byte[] bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
-                    context.Response.StatusCode = 200;
                     context.Response.ContentType = "application/json";
                     context.Response.ContentLength64 = bytes.Length;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
                 }
                 catch (Exception)
                 {
-                    context.Response.StatusCode = 400;
+                    // a body that is no command gets 400; a client gone or a stopped server, nothing
+                    try
+                    {
+                        context.Response.StatusCode = 400;
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
-                context.Response.Close();
             }
         }
 
