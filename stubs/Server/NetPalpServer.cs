@@ -22,7 +22,8 @@ namespace NetPalp.Server
         public List<string> handled = new List<string>();
         public int pageEvents = 5;
 
-        private readonly object sync = new object();
+        // held while a command is handled; tests read the map under it
+        public readonly object sync = new object();
         private readonly string prefix;
         private readonly JArray devices;
         private HttpListener listener;

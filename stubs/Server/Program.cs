@@ -1,3 +1,4 @@
+// Stand-in for the NetPalp server: serves on the prefix given as argument (default http://localhost:4502/) until Ctrl+C.
 using System;
 using System.Threading;
 

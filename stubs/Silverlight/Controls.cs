@@ -331,10 +331,11 @@ namespace System.Windows.Controls.Primitives
 
             set
             {
-                double old = this.value;
+                if (this.value == value)
+                    return;
                 this.value = value;
-                if (old != value && this.ValueChanged != null)
-                    this.ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, value));
+                if (this.ValueChanged != null)
+                    this.ValueChanged(this, new RoutedPropertyChangedEventArgs<double>());
             }
         }
 

@@ -17,12 +17,9 @@ namespace System.Windows.Controls
             : this()
         {
             this.Value = value;
-            this.UnitType = type;
         }
 
         public double Value { get; private set; }
-
-        public DataGridLengthUnitType UnitType { get; private set; }
     }
 
     public class DataGridRowEventArgs : EventArgs

@@ -118,11 +118,6 @@ namespace System.Windows.Media
             get { return Color.FromArgb(0xFF, 0xD3, 0xD3, 0xD3); }
         }
 
-        public static Color White
-        {
-            get { return Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF); }
-        }
-
         public static Color Transparent
         {
             get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); }

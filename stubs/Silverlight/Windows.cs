@@ -72,15 +72,6 @@ namespace System.Windows
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
-        {
-            this.OldValue = oldValue;
-            this.NewValue = newValue;
-        }
-
-        public T OldValue { get; private set; }
-
-        public T NewValue { get; private set; }
     }
 
     public class FrameworkElement : DependencyObject

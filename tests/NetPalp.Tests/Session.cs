@@ -60,12 +60,17 @@ namespace NetPalp.Tests
             return ChildWindow.openWindows.OfType<T>().LastOrDefault();
         }
 
-        // Runs the app's queued work until the condition holds.
+        // Runs the app's queued work until the condition, read between the server's commands, holds.
         public void Pump(Func<bool> until)
         {
             DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (!until())
+            while (true)
             {
+                lock (this.server.sync)
+                {
+                    if (until())
+                        return;
+                }
                 Assert.True(DateTime.Now < deadline, "timed out");
                 Deployment.Current.Dispatcher.RunNext(TimeSpan.FromMilliseconds(20));
             }
