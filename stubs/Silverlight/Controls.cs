@@ -29,7 +29,7 @@ namespace System.Windows.Controls
         {
             if (this.templateRoot != null || !(this.DefaultStyleKey is Type))
                 return false;
-            this.templateRoot = XamlLoader.LoadTemplate(this, (Type)this.DefaultStyleKey);
+            this.templateRoot = XamlLoader.LoadTemplate((Type)this.DefaultStyleKey);
             if (this.templateRoot == null)
                 return false;
             this.templateRoot.Parent = this;

@@ -48,7 +48,7 @@ namespace System.Windows
             Build(root, component, component, names);
         }
 
-        internal static FrameworkElement LoadTemplate(Control control, Type key)
+        internal static FrameworkElement LoadTemplate(Type key)
         {
             XElement dictionary;
             try
@@ -66,20 +66,11 @@ namespace System.Windows
                 XNamespace ns = target.Length == 2 ? style.GetNamespaceOfPrefix(target[0]) : style.GetDefaultNamespace();
                 if (ResolveType(ns, target[target.Length - 1]) != key)
                     continue;
-                FrameworkElement root = null;
-                foreach (XElement setter in style.Elements())
-                {
-                    string property = (string)setter.Attribute("Property");
-                    if (property != "Template")
-                    {
-                        SetProperty(control, property, (string)setter.Attribute("Value"));
-                        continue;
-                    }
-                    XElement visual = setter.Elements().First().Elements().First().Elements().First();
-                    Dictionary<string, object> names = new Dictionary<string, object>();
-                    root = (FrameworkElement)Build(visual, null, null, names);
-                    root.names = names;
-                }
+                // <Setter Property="Template"><Setter.Value><ControlTemplate><root visual>
+                XElement setter = style.Elements().Single(e => (string)e.Attribute("Property") == "Template");
+                Dictionary<string, object> names = new Dictionary<string, object>();
+                FrameworkElement root = (FrameworkElement)Build(setter.Elements().First().Elements().First().Elements().First(), null, null, names);
+                root.names = names;
                 return root;
             }
             return null;
