@@ -159,6 +159,8 @@ namespace System.Windows.Controls
         {
             if (this.rows.Count == 0 && this.itemsSource != null)
             {
+                foreach (DataGridColumn column in this.Columns)
+                    column.owner = this;
                 foreach (object item in this.itemsSource)
                 {
                     DataGridRow row = new DataGridRow();
@@ -167,7 +169,6 @@ namespace System.Windows.Controls
                     row.Parent = this;
                     foreach (DataGridColumn column in this.Columns)
                     {
-                        column.owner = this;
                         DataGridCell cell = new DataGridCell();
                         cell.Content = new TextBlock();
                         row.cells.Add(cell);

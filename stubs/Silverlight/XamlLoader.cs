@@ -17,6 +17,9 @@ namespace System.Windows
     {
         private static readonly XNamespace xamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";
 
+        // each assembly's Themes/generic.xaml, read once (null where it has none)
+        private static readonly Dictionary<Assembly, XElement> themes = new Dictionary<Assembly, XElement>();
+
         private static readonly string[] presentation =
         {
             "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives",
@@ -51,15 +54,21 @@ namespace System.Windows
         internal static FrameworkElement LoadTemplate(Type key)
         {
             XElement dictionary;
-            try
+            if (!themes.TryGetValue(key.Assembly, out dictionary))
             {
-                using (Stream stream = OpenResource(key.Assembly, "Themes/generic.xaml"))
-                    dictionary = XDocument.Load(stream).Root;
+                try
+                {
+                    using (Stream stream = OpenResource(key.Assembly, "Themes/generic.xaml"))
+                        dictionary = XDocument.Load(stream).Root;
+                }
+                catch (IOException)
+                {
+                    dictionary = null;
+                }
+                themes[key.Assembly] = dictionary;
             }
-            catch (IOException)
-            {
+            if (dictionary == null)
                 return null;
-            }
             foreach (XElement style in dictionary.Elements().Where(e => e.Name.LocalName == "Style"))
             {
                 string[] target = ((string)style.Attribute("TargetType")).Split(':');
