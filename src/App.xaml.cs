@@ -44,7 +44,7 @@ namespace NetPalp
                 Deployment.Current.Dispatcher.BeginInvoke(delegate { ReportErrorToDOM(e); });
             }
         }
-        private void ReportErrorToDOM(ApplicationUnhandledExceptionEventArgs e)
+        internal void ReportErrorToDOM(ApplicationUnhandledExceptionEventArgs e)
         {
             try
             {

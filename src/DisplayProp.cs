@@ -37,9 +37,9 @@ namespace NetPalp
                     }
                     else
                     {
-                        EnableButtons();
                         if (dataErrors.ContainsKey("label"))
                             dataErrors.Remove("label");
+                        EnableButtons();
                     }
 
                 NotifyPropertyChanged("label");
@@ -107,10 +107,12 @@ namespace NetPalp
 
         private void RemoveValueError()
         {
-            EnableButtons();
             if (dataErrors.ContainsKey("value"))
                 dataErrors.Remove("value");
-
+            // a custom property with no value may keep its label
+            if (IsCustomProperty() && dataErrors.ContainsKey("label"))
+                dataErrors.Remove("label");
+            EnableButtons();
         }
 
         private DlgNodeProperty dlgNodeProperty = null;
@@ -158,9 +160,10 @@ namespace NetPalp
             }
         }
 
+        // only when no property of the dialog is left in error
         private void EnableButtons()
         {
-            if (dlgNodeProperty != null)
+            if (dlgNodeProperty != null && dlgNodeProperty.propsDisplay.All(prop => prop.dataErrors.Count == 0))
             {
                 dlgNodeProperty.OKButton.IsEnabled = true;
                 dlgNodeProperty.btnAddIP.IsEnabled = true;
@@ -186,7 +189,7 @@ namespace NetPalp
 
             foreach (Node node in dlgNodeProperty.node.mainPage.dicNameToNode.Values)
             {
-                if (node.ips.Contains(sIP))
+                if (node != dlgNodeProperty.node && node.ips.Contains(sIP))
                 {
                     sErrorMsg = "This IP already exists";
                     return false;

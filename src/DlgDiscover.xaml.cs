@@ -46,7 +46,7 @@ namespace NetPalp
         {
             ranges.Clear();
             int iTotalNum = 0;
-            string[] sArr = sRanges.Split(null);
+            string[] sArr = System.Text.RegularExpressions.Regex.Split(sRanges.Trim(), @"\s+");
             for (int i = 0; i < sArr.Length; i++)
             {
                 string currentIP = sArr[i];

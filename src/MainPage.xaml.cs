@@ -57,6 +57,12 @@ namespace NetPalp
 
         private void client_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
+            // a command the server did not take has no result: its error goes to the page
+            if (e.Error != null)
+            {
+                ((App)Application.Current).ReportErrorToDOM(new ApplicationUnhandledExceptionEventArgs(e.Error, true));
+                return;
+            }
             foreach (Command command in JsonConvert.DeserializeObject<List<Command>>(e.Result))
             {
                 switch (command.name)

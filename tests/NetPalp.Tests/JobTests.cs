@@ -272,7 +272,9 @@ namespace NetPalp.Tests
             {
                 using (Session s = new Session(serverUp: false))
                 {
-                    s.Pump(() => report.ToString().Contains("Unhandled Error in Silverlight Application"));
+                    s.Pump(() => report.ToString().Contains(Application.Current.Host.Source.Authority));
+                    Deployment.Current.Dispatcher.BeginInvoke(() => throw new InvalidOperationException("lost"));
+                    s.Pump(() => report.ToString().Contains("Unhandled Error in Silverlight Application lost"));
                     s.Click("btnMenu");
                     s.Click("btnAbout");
                     Assert.NotNull(s.Window<DlgAbout>());

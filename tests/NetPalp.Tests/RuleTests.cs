@@ -23,6 +23,7 @@ namespace NetPalp.Tests
             Assert.True(discover.IsValidRange("192.0.2.1-192.0.2.20\n198.51.100.* 203.0.113.9/29 192.0.2.77"));
             Assert.Equal(new[] { "192.0.2.1-192.0.2.20", "198.51.100.1-198.51.100.254", "203.0.113.9-203.0.113.14", "192.0.2.77-192.0.2.77" },
                 discover.ranges);
+            Assert.True(discover.IsValidRange("192.0.2.1\n\n192.0.2.2  192.0.2.3\n"));
             IDataErrorInfo errors = discover;
             discover.Range = "198.51.*";
             Assert.Equal("Too many IP addresses to be discovered", errors["Range"]);
@@ -47,6 +48,7 @@ namespace NetPalp.Tests
 
                 name.value = "";
                 Assert.Equal("Name cannot be null", ((IDataErrorInfo)name)["value"]);
+                ip.value = "192.0.2.99";
                 dlg.OKButton.UserClick();
                 Assert.Same(dlg, s.Window<DlgNodeProperty>());
                 name.value = "db-1";
@@ -59,7 +61,7 @@ namespace NetPalp.Tests
                 Assert.Equal("The format of IP is not correct", ((IDataErrorInfo)ip)["value"]);
                 ip.value = "192.0.2.20";
                 Assert.Equal("This IP already exists", ((IDataErrorInfo)ip)["value"]);
-                ip.value = "192.0.2.99";
+                ip.value = "192.0.2.10";
                 Assert.True(dlg.OKButton.IsEnabled);
 
                 dlg.dtgProperty.SelectedItem = port;
@@ -77,6 +79,7 @@ namespace NetPalp.Tests
                 dlg.dtgProperty.CommitEdit();
                 Assert.Equal("Custom Property 1", custom.label);
                 Assert.Equal("", custom.value);
+                Assert.True(dlg.OKButton.IsEnabled);
             }
         }
 
