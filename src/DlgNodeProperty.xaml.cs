@@ -39,8 +39,7 @@ namespace NetPalp
                     foreach (string ip in ((List<string>)prop.GetValue(this.node, null)))
                     {
                         string label = "IP " + (c + 1).ToString();
-                        string value = ip;
-                        DisplayProp propDisplay = new DisplayProp(label, value, this);
+                        DisplayProp propDisplay = new DisplayProp(label, ip, this);
                         propDisplay.tag = "ip";
                         AddDisplayPropToList(propDisplay, attrName);
 
@@ -136,7 +135,6 @@ namespace NetPalp
 
         private void dtgProperty_UnloadingRow(object sender, DataGridRowEventArgs e)
         {
-            int index =  e.Row.GetIndex();
             rowsVisible.Remove(e.Row.GetIndex());
         }
 

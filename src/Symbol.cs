@@ -128,8 +128,7 @@ namespace NetPalp
 
         public LineSymbol()
         {
-            Guid uid = Guid.NewGuid();
-            this.name = uid.ToString();
+            this.name = Guid.NewGuid().ToString();
         }
     }
 
@@ -189,7 +188,7 @@ namespace NetPalp
                     _x2 = value;
                 }
                 if (rectB != null)
-                    rectB.SetValue(Canvas.LeftProperty, value - rectB.ActualWidth / 2.0); ;
+                    rectB.SetValue(Canvas.LeftProperty, value - rectB.ActualWidth / 2.0);
             }
         }
 
