@@ -213,15 +213,15 @@ namespace NetPalp
                 }
             }
             // insert IP
-            DisplayProp iPH = new DisplayProp("IP " + (countIP + 1).ToString(), "", this);
-            iPH.tag = "ip";
-            dicDisplayPropToPropName[iPH] = "ips";
-            propsDisplay.Insert(indexOfLastIP + 1, iPH);
+            DisplayProp propIP = new DisplayProp("IP " + (countIP + 1).ToString(), "", this);
+            propIP.tag = "ip";
+            dicDisplayPropToPropName[propIP] = "ips";
+            propsDisplay.Insert(indexOfLastIP + 1, propIP);
 
             // insert port if any
             if (countIP == 0)
             {
-                int countProt = 0;
+                int countPort = 0;
                 foreach (string attrName in this.node.namesProperty)
                 {
                     PropertyInfo prop = this.node.GetType().GetProperty(attrName);
@@ -234,9 +234,9 @@ namespace NetPalp
                         propDisplay.tag = "port";
                         dicDisplayPropToPropName[propDisplay] = attrName;
 
-                        propsDisplay.Insert(indexOfLastIP + countProt + 2, propDisplay);
+                        propsDisplay.Insert(indexOfLastIP + countPort + 2, propDisplay);
 
-                        countProt++;
+                        countPort++;
                     }
                 }
             }
@@ -247,8 +247,8 @@ namespace NetPalp
 
             AdjustColumnWidth();
             int indexColumnProp = 1;
-            dtgProperty.ScrollIntoView(iPH, dtgProperty.Columns[indexColumnProp]);
-            dtgProperty.SelectedItem = iPH;
+            dtgProperty.ScrollIntoView(propIP, dtgProperty.Columns[indexColumnProp]);
+            dtgProperty.SelectedItem = propIP;
 
             dtgProperty.Focus();
             dtgProperty.CurrentColumn = dtgProperty.Columns[indexColumnProp];
